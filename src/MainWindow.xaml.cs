@@ -1588,6 +1588,7 @@ namespace ProfileCreator
                 SaveFormFactor();
                 _needSave = false;
                 btnBuild.IsEnabled = true;
+                _buildMenuitem.IsEnabled = true;
                 _detailsTabControl.IsEnabled = true;
                 UpdateLog("Profile updated successfully.");
             }
@@ -1747,6 +1748,7 @@ namespace ProfileCreator
                     key.PCKey = PCKey;
                     key.ControlKey = modifierKey;
                     key.BrewKey = BrewKeysComboBox.SelectedItem.ToString();
+                    _needSave = true;
                 }
                 else
                 {
@@ -2086,13 +2088,13 @@ namespace ProfileCreator
             {
                 //This event get called when we are populating the ComboBox
                 string templateProfileName = "Template.profile.xml";
-                // This uses Text, which during a selection change can still hold the previous
-                // item's text.
-                if (_platformVersionComboBox.Text.StartsWith("1.0.3"))
+                // This uses SelectedItem, because during a selection change Text can still hold
+                // the previous item's text.
+                if (Convert.ToString(_platformVersionComboBox.SelectedItem).StartsWith("1.0.3"))
                 {
                     templateProfileName = "Template103.profile.xml";
                 }
-                else if (_platformVersionComboBox.Text.StartsWith("1.0.4"))
+                else if (Convert.ToString(_platformVersionComboBox.SelectedItem).StartsWith("1.0.4"))
                 {
                     templateProfileName = "Template104.profile.xml";
                 }
