@@ -2052,7 +2052,6 @@ namespace ProfileCreator
                 UpdateLog("Error! This is not a valid profile directory.");
                 return false;
             }
-            _fileMappingCollection.Clear();
             FileStream fileStream = new FileStream(keyMappingPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(fileStream);
@@ -2067,6 +2066,9 @@ namespace ProfileCreator
                 {
                     _platformVersionComboBox.Text = platformNodes[0].Attributes["source"].Value;
                 }
+                // Cleared once the version is set, so the selection change sees the old list
+                // and the profile's own entries are all that remain.
+                _fileMappingCollection.Clear();
                 foreach (XmlNode platformNode in platformNodes)
                 {
                     foreach (XmlNode node in platformNode.ChildNodes)
@@ -2076,6 +2078,10 @@ namespace ProfileCreator
                         this._fileMappingCollection.Add(new FileMapping(sourcePath, destinationPath));
                     }
                 }
+            }
+            else
+            {
+                _fileMappingCollection.Clear();
             }
             return true;
         }
