@@ -2134,9 +2134,9 @@ namespace ProfileCreator
             }
             else
             {
-                // Version 1.0.2 drops the security mod mapping. Later versions add it if it is
-                // missing.
-                if (_platformVersionComboBox.SelectedItem.ToString().StartsWith("1.0.2"))
+                // Version 1.0.2 drops the security mod mapping. Later versions, or no selected
+                // version, add it if it is missing.
+                if (Convert.ToString(_platformVersionComboBox.SelectedItem).StartsWith("1.0.2"))
                 {
                     foreach (FileMapping _file in _fileMappingCollection)
                     {
