@@ -80,7 +80,10 @@ namespace ProfileCreator
             }
         }
 
-        private void SaveKeysMapping()
+        /// <summary>
+        /// Writes the keys mapping from the UI. Returns false when nothing was written.
+        /// </summary>
+        private bool SaveKeysMapping()
         {
             if (_keysMappingDoc == null)
             {
@@ -88,7 +91,7 @@ namespace ProfileCreator
             }
 
             // The existing KeyboardDefinition root is wiped and rebuilt from the UI on each save.
-            // If the loaded document has no such root, nothing is written at all.
+            // If the loaded document has no such root, nothing is written and false is returned.
             XmlNode  xmlNode = _keysMappingDoc.SelectSingleNode(KEYBOARD_DEFINITION_NODE);
             if (xmlNode != null)
             {
@@ -228,7 +231,7 @@ namespace ProfileCreator
                         UpdateLog("Invalid pc key name " + _keyMap.PCKey + ", please only use the name from the comboBox.");
                         // An unknown PC key or device key aborts the whole save before the file is
                         // written. Nodes already built for earlier keys are lost along with it.
-                        return;
+                        return false;
                     }
                     keyNode.Attributes.Append(flashValueAttribute);
 
@@ -247,7 +250,7 @@ namespace ProfileCreator
                     else
                     {
                         UpdateLog("Invalid brew key name " + _keyMap.BrewKey + ", please only use the name from the comboBox.");
-                        return;
+                        return false;
                     }
                     keyNode.Attributes.Append(brewKeyCodeAttribute);
                     xmlNode.AppendChild(keyNode);
@@ -287,7 +290,10 @@ namespace ProfileCreator
                 FileStream fs = new FileStream(keyMappingPath, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
                 _keysMappingDoc.Save(fs);
                 fs.Close();
+                return true;
             }
+            UpdateLog("Error! The keys mapping has no " + KEYBOARD_DEFINITION_NODE + " node.");
+            return false;
         }
 
         /// <summary>
@@ -920,13 +926,15 @@ namespace ProfileCreator
                 // executable's folder.
                 if (System.IO.Directory.Exists("ProfileTemplate") == true)
                 {
+                    string oldprofileDir = _profileDirectory;
+                    string oldName = _profileName;
                     _profileDirectory = _newProfile.ProfilePath;
                     // A swf folder marks an existing profile project. Creating over it is refused,
-                    // and the directory is cleared again.
+                    // and the profile being edited, if any, stays the current one.
                     if (System.IO.Directory.Exists(_profileDirectory + "\\swf") == true)
                     {
                         UpdateLog("Can't create new profile in this directory, there is an existing profile project in this directory.");
-                        _profileDirectory = string.Empty;
+                        _profileDirectory = oldprofileDir;
                         return;
                     }
                     FileSystem.CopyDirectory("ProfileTemplate", _profileDirectory, true);
@@ -952,6 +960,7 @@ namespace ProfileCreator
                                 else
                                 {
                                     UpdateLog("Missing file! Please copy swfobject.js from Flex SDK\\templates\\swfobject to %brewmp_toolset%\\bin\\ProfileTemplate\\swf\\html-template");
+                                    _profileDirectory = oldprofileDir;
                                     return;
                                 }
                             }
@@ -985,7 +994,8 @@ namespace ProfileCreator
                         else
                         {
                             UpdateLog("Can't find BrewMPDeviceSkinUtilities4.0.0.swc in the current toolset.");
-                            _profileDirectory = string.Empty;
+                            _profileDirectory = oldprofileDir;
+                            _profileName = oldName;
                             return;
                         }
                     }
@@ -1346,12 +1356,13 @@ namespace ProfileCreator
                     mxmlContent = mxmlContent.Replace("%%%screen2TouchPoints%%%", screen2TouchPoints);
                     mxmlContent = mxmlContent.Replace("%%%keyMapY%%%", keyMapY.ToString());
                 }
+                // The template is closed before the output is opened, which can throw.
+                swfReader.Close();
 
                 // The generated skin is named after the profile. The build step compiles exactly
                 // this file name, so the two must stay in step.
                 StreamWriter swfWriter = new StreamWriter(_profileDirectory + "\\swf\\src\\" + _profileName + ".mxml");
                 swfWriter.Write(mxmlContent);
-                swfReader.Close();
                 swfWriter.Close();
                 // Once the profile's template copy is removed, later saves fall back to the
                 // template beside the executable or in the toolset. This means a re-save always
@@ -1377,9 +1388,12 @@ namespace ProfileCreator
                     XmlNode application = apxmlDoc.CreateNode(XmlNodeType.Element, "application", null);
                     application.Attributes.Append(apxmlDoc.CreateAttribute("path"));
                     application.Attributes["path"].Value = _profileName + ".mxml";
-                    // A new application entry is appended on every save, including repeated saves
-                    // of the same profile.
-                    actionScriptProperties.AppendChild(application);
+                    // An application entry is appended only when the profile has none yet, so
+                    // repeated saves of the same profile keep one.
+                    if (actionScriptProperties.SelectSingleNode("application[@path=\"" + _profileName + ".mxml\"]") == null)
+                    {
+                        actionScriptProperties.AppendChild(application);
+                    }
                     // The file is kept read-only between saves. It is made writable only for the
                     // duration of this write.
                     File.SetAttributes(propertiesPath, System.IO.FileAttributes.Normal);
@@ -1451,7 +1465,9 @@ namespace ProfileCreator
 
                             if (platformNode.Attributes["source"] != null)
                             {
-                                platformNode.Attributes["source"].Value = _platformVersionComboBox.SelectedItem.ToString();
+                                // Text keeps an opened profile's version that no listed kit has,
+                                // for which SelectedItem is null.
+                                platformNode.Attributes["source"].Value = _platformVersionComboBox.Text;
                             }
 
                             foreach (FileMapping _fileMapping in _fileMappingCollection)
@@ -1583,9 +1599,14 @@ namespace ProfileCreator
                 }
 
                 // update keyboard definition,
-                SaveKeysMapping();
+                bool keysMappingSaved = SaveKeysMapping();
                 // and form factor of the profile.
                 SaveFormFactor();
+                if (keysMappingSaved == false)
+                {
+                    // The error is already logged, and the profile stays unsaved.
+                    return;
+                }
                 _needSave = false;
                 btnBuild.IsEnabled = true;
                 _buildMenuitem.IsEnabled = true;
@@ -1801,6 +1822,12 @@ namespace ProfileCreator
             {
                 //If the user hasn't updated the profile, Update Profile files.
                 this.Dispatcher.Invoke(new VoidVoidDelegate(UpdateProfile), null);
+                if (_needSave == true)
+                {
+                    // The save failed and logged why, so the old files are not built.
+                    worker.ReportProgress(-1);
+                    return;
+                }
             }
 
             worker.ReportProgress(10);
@@ -1829,14 +1856,24 @@ namespace ProfileCreator
                 process.StartInfo.WorkingDirectory = _profileDirectory + "\\swf\\src";
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.RedirectStandardError = true;
                 process.Start();
-                // Standard output is read to the end before waiting. Waiting first could block
-                // once the output pipe fills.
+                // Standard error is read in the background and standard output to the end before
+                // waiting. Waiting first could block once either pipe fills.
+                System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
                 String mess = process.StandardOutput.ReadToEnd();
 
                 process.WaitForExit();
+                mess += errors.Result;
                 worker.ReportProgress(60);
                 this.Dispatcher.BeginInvoke(logMessage, mess ?? "");
+                if (process.ExitCode != 0)
+                {
+                    // A failed compile leaves any earlier swf in place, so nothing is packed.
+                    worker.ReportProgress(-1);
+                    this.Dispatcher.BeginInvoke(logMessage, "Error! mxmlc failed with exit code " + process.ExitCode + ".");
+                    return;
+                }
 
                 //copy the release files out
                 //if the Release directory doesn't exist - make a new directory
@@ -1895,6 +1932,13 @@ namespace ProfileCreator
         /// <param name="e"></param>
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                // The build work threw, so the build failed.
+                _progressBar.Foreground = System.Windows.Media.Brushes.Red;
+                _progressBar.Value = 100;
+                UpdateLog("Error! Build failed: " + e.Error.Message);
+            }
             _buildMenuitem.IsEnabled = true;
             btnBuild.IsEnabled = true;
             _buildMenuitem.IsEnabled = true;
@@ -1988,8 +2032,9 @@ namespace ProfileCreator
                             noBackSlash = dirPath.Contains("/") ? "/" : @"\";
                         }
 
-                        FileInfo fileInfo = new FileInfo(dirPath + noBackSlash + file);
-                        if (fileInfo.Exists == true)
+                        // File.Exists gives false for an entry that is no valid path, so the search
+                        // goes on to the next entry.
+                        if (File.Exists(dirPath + noBackSlash + file) == true)
                         {
                             // This returns the directory with its trailing separator, not the full
                             // file path.
@@ -2056,6 +2101,12 @@ namespace ProfileCreator
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(fileStream);
             fileStream.Close();
+            // The heap size is read back, so that a save keeps it.
+            XmlNode heapNode = xmlDoc.SelectSingleNode("/DeviceProfile/DeviceSettings/Heap");
+            if ((heapNode != null) && (heapNode.Attributes["TotalSize"] != null))
+            {
+                _ramSizeTextBox.Text = heapNode.Attributes["TotalSize"].Value;
+            }
             // Every child of each Platform node needs source and destination attributes. Comment
             // nodes or text nodes there would throw.
             XmlNodeList platformNodes = xmlDoc.SelectNodes("/DeviceProfile/PlatformFiles/Platform");
