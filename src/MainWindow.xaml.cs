@@ -207,9 +207,9 @@ namespace ProfileCreator
                 {
                     XmlNode keyNode = _keysMappingDoc.CreateNode(XmlNodeType.Element, "Key", null);
 
-                    XmlAttribute pcKeyAttirbute = _keysMappingDoc.CreateAttribute(PCKEY);
-                    pcKeyAttirbute.Value = _keyMap.PCKey;
-                    keyNode.Attributes.Append(pcKeyAttirbute);
+                    XmlAttribute pcKeyAttribute = _keysMappingDoc.CreateAttribute(PCKEY);
+                    pcKeyAttribute.Value = _keyMap.PCKey;
+                    keyNode.Attributes.Append(pcKeyAttribute);
 
                     XmlAttribute flashValueAttribute = _keysMappingDoc.CreateAttribute(FLASH_VALUE);
                     if (_pcKeyMap.ContainsKey(_keyMap.PCKey) == true)
@@ -304,7 +304,7 @@ namespace ProfileCreator
         private XmlNode GetEventNode(string eventName)
         {
             XmlNode eventNode = _keysMappingDoc.CreateNode(XmlNodeType.Element, "SimEvent", null);
-            XmlAttribute pcKeyAttirbute = _keysMappingDoc.CreateAttribute(PCKEY);
+            XmlAttribute pcKeyAttribute = _keysMappingDoc.CreateAttribute(PCKEY);
             string keyString = String.Empty;
             string keyCode = "0";
             string eventValue = "0";
@@ -340,15 +340,15 @@ namespace ProfileCreator
                 UpdateLog("Error! Invalid pc key mapping for the event.");
                 return null;
             }
-            pcKeyAttirbute.Value = keyString;
-            eventNode.Attributes.Append(pcKeyAttirbute);
-            XmlAttribute flashValueAttirbute = _keysMappingDoc.CreateAttribute(FLASH_VALUE);
-            flashValueAttirbute.Value = keyCode;
-            eventNode.Attributes.Append(flashValueAttirbute);
+            pcKeyAttribute.Value = keyString;
+            eventNode.Attributes.Append(pcKeyAttribute);
+            XmlAttribute flashValueAttribute = _keysMappingDoc.CreateAttribute(FLASH_VALUE);
+            flashValueAttribute.Value = keyCode;
+            eventNode.Attributes.Append(flashValueAttribute);
 
-            XmlAttribute eventAttirbute = _keysMappingDoc.CreateAttribute(BREW_EVENT);
-            eventAttirbute.Value = eventName;
-            eventNode.Attributes.Append(eventAttirbute);
+            XmlAttribute eventAttribute = _keysMappingDoc.CreateAttribute(BREW_EVENT);
+            eventAttribute.Value = eventName;
+            eventNode.Attributes.Append(eventAttribute);
 
 
             XmlAttribute eventCodeAttribute = _keysMappingDoc.CreateAttribute(EVENT_CODE);
@@ -359,7 +359,7 @@ namespace ProfileCreator
         }
 
         /// <summary>
-        /// Load the keys mapping from the prifle.
+        /// Load the keys mapping from the profile.
         /// </summary>
         private void PopulateKeysMapping(bool opening)
         {
@@ -917,10 +917,10 @@ namespace ProfileCreator
                 MessageBox.Show("Must have Flex 3.0 or above SDK installed, and add the flex SDK /bin directory to the path.", "Error, Can't find Flex SDK", MessageBoxButton.OK);
                 return;
             }
-            CreateNewProfile _newProfile = new CreateNewProfile();
-            _newProfile.ShowDialog();
+            CreateNewProfile newProfileWindow = new CreateNewProfile();
+            newProfileWindow.ShowDialog();
 
-            if (_newProfile.ProfilePath != String.Empty)
+            if (newProfileWindow.ProfilePath != String.Empty)
             {
                 // ProfileTemplate is resolved against the current working directory, not the
                 // executable's folder.
@@ -928,7 +928,7 @@ namespace ProfileCreator
                 {
                     string oldprofileDir = _profileDirectory;
                     string oldName = _profileName;
-                    _profileDirectory = _newProfile.ProfilePath;
+                    _profileDirectory = newProfileWindow.ProfilePath;
                     // A swf folder marks an existing profile project. Creating over it is refused,
                     // and the profile being edited, if any, stays the current one.
                     if (System.IO.Directory.Exists(_profileDirectory + "\\swf") == true)
@@ -1032,12 +1032,12 @@ namespace ProfileCreator
             }
             try
             {
-                OpenProfile _newProfile = new OpenProfile();
-                _newProfile.ShowDialog();
-                if (_newProfile.ProfilePath != String.Empty)
+                OpenProfile openProfileWindow = new OpenProfile();
+                openProfileWindow.ShowDialog();
+                if (openProfileWindow.ProfilePath != String.Empty)
                 {
                     string oldprofileDir = this._profileDirectory;
-                    this._profileDirectory = _newProfile.ProfilePath;
+                    this._profileDirectory = openProfileWindow.ProfilePath;
 
                     string oldName = _profileName;
                     int last_folder = _profileDirectory.LastIndexOf("\\");
@@ -1211,12 +1211,12 @@ namespace ProfileCreator
         /// </summary>
         private void UpdateProfile()
         {
-            int tempInt = 0;
+            int screenWidthInt = 0;
             int screenHeightInt = 0;
             // This is only a fallback. The heap value that actually reaches the files is read
             // again from the text box further down.
             string ram = "18000000";
-            if (Int32.TryParse(_screenWidthTextBox.Text, out tempInt) == false)
+            if (Int32.TryParse(_screenWidthTextBox.Text, out screenWidthInt) == false)
             {
                 _screenWidthTextBox.Background = System.Windows.Media.Brushes.Red;
                 UpdateLog("Error! Screen Width is not a valid integer string.");
@@ -1231,7 +1231,7 @@ namespace ProfileCreator
             // Both dimensions must parse to a non-zero value before anything is written. A failed
             // parse leaves the value at 0, so invalid text and an explicit 0 are both rejected
             // here.
-            if ((tempInt != 0) && (screenHeightInt != 0))
+            if ((screenWidthInt != 0) && (screenHeightInt != 0))
             {
                 int nativeHeight = _nativeHeight;
                 int keyMapY = 447;
@@ -1247,11 +1247,11 @@ namespace ProfileCreator
                 }
 
                 int nativeWidth = _nativeWidth;
-                if (tempInt - _screenWidth > 0)
+                if (screenWidthInt - _screenWidth > 0)
                 {
                     // Only extra width is added, so a narrower screen never shrinks the skin below
                     // 630. For example, a width of 320 gives 630 + 80 = 710.
-                    nativeWidth += tempInt - _screenWidth;
+                    nativeWidth += screenWidthInt - _screenWidth;
                 }
 
                 int screenLandscapeY = 400;
@@ -1265,7 +1265,7 @@ namespace ProfileCreator
                 // The rotation pivot is the centre of the main screen, using integer division. For
                 // example, 320 x 480 gives a pivot of (160, 240), and an odd width such as 241
                 // gives 120.
-                int rotationPtX = tempInt / 2;
+                int rotationPtX = screenWidthInt / 2;
                 int rotationPtY = screenHeightInt / 2;
 
                 string enableRotation = "true";
@@ -1340,7 +1340,7 @@ namespace ProfileCreator
                     mxmlContent = mxmlContent.Replace("%%%ExtendedKeyboard%%%", _supportExtendedKeyBoard.IsChecked.ToString().ToLower());
                     mxmlContent = mxmlContent.Replace("%%%MaxTouchPoints%%%", _touchPointsTextBox.Text);
                     mxmlContent = mxmlContent.Replace("%%%ScreenHeight%%%", screenHeightInt.ToString());
-                    mxmlContent = mxmlContent.Replace("%%%ScreenWidth%%%", tempInt.ToString());
+                    mxmlContent = mxmlContent.Replace("%%%ScreenWidth%%%", screenWidthInt.ToString());
                     mxmlContent = mxmlContent.Replace("%%%ScreenLandscapeY%%%", screenLandscapeY.ToString());
                     mxmlContent = mxmlContent.Replace("%%%rotationPtX%%%", rotationPtX.ToString());
                     mxmlContent = mxmlContent.Replace("%%%rotationPtY%%%", rotationPtY.ToString());
@@ -1516,20 +1516,20 @@ namespace ProfileCreator
                                     // platform node
                                     if (sourcePath.StartsWith("platform") == true)
                                     {
-                                        XmlNodeList noteList = null;
+                                        XmlNodeList nodeList = null;
                                         if (IsDirectoryString(sourcePath) == true)
                                         {
                                             // The source path is spliced straight into the XPath
                                             // expression, so a path containing a double quote
                                             // breaks the query.
-                                            noteList = platformNode.SelectNodes("Directory[@source=\"" + sourcePath + "\"]");
+                                            nodeList = platformNode.SelectNodes("Directory[@source=\"" + sourcePath + "\"]");
                                         }
                                         else
                                         {
-                                            noteList = platformNode.SelectNodes("File[@source=\"" + sourcePath + "\"]");
+                                            nodeList = platformNode.SelectNodes("File[@source=\"" + sourcePath + "\"]");
                                         }
                                         // not found, add one
-                                        if (noteList.Count == 0)
+                                        if (nodeList.Count == 0)
                                         {
                                             string platformName = "File";
                                             if (IsDirectoryString(sourcePath) == true)
@@ -1539,26 +1539,26 @@ namespace ProfileCreator
                                             XmlNode devicePlatformNode = CreatePlatformNode(xmlDoc, platformName, sourcePath, _fileMapping.DestinationPath);
                                             platformNode.AppendChild(devicePlatformNode);
                                         }
-                                        else if (noteList[0].Attributes["destination"].Value != _fileMapping.DestinationPath)
+                                        else if (nodeList[0].Attributes["destination"].Value != _fileMapping.DestinationPath)
                                         {
-                                            noteList[0].Attributes["destination"].Value = _fileMapping.DestinationPath;
+                                            nodeList[0].Attributes["destination"].Value = _fileMapping.DestinationPath;
                                         }
 
                                     }
                                     else
                                     {
                                         // release node
-                                        XmlNodeList noteList = null;
+                                        XmlNodeList nodeList = null;
                                         if (IsDirectoryString(sourcePath) == true)
                                         {
-                                            noteList = releaseNode.SelectNodes("Directory[@source=\"" + sourcePath + "\"]");
+                                            nodeList = releaseNode.SelectNodes("Directory[@source=\"" + sourcePath + "\"]");
                                         }
                                         else
                                         {
-                                            noteList = releaseNode.SelectNodes("File[@source=\"" + sourcePath + "\"]");
+                                            nodeList = releaseNode.SelectNodes("File[@source=\"" + sourcePath + "\"]");
                                         }
                                         // not found, add one
-                                        if (noteList.Count == 0)
+                                        if (nodeList.Count == 0)
                                         {
                                             string platformName = "File";
                                             if (IsDirectoryString(sourcePath) == true)
@@ -1568,9 +1568,9 @@ namespace ProfileCreator
                                             XmlNode devicePlatformNode = CreatePlatformNode(xmlDoc, platformName, sourcePath, _fileMapping.DestinationPath);
                                             releaseNode.AppendChild(devicePlatformNode);
                                         }
-                                        else if (noteList[0].Attributes["destination"].Value != _fileMapping.DestinationPath)
+                                        else if (nodeList[0].Attributes["destination"].Value != _fileMapping.DestinationPath)
                                         {
-                                            noteList[0].Attributes["destination"].Value = _fileMapping.DestinationPath;
+                                            nodeList[0].Attributes["destination"].Value = _fileMapping.DestinationPath;
                                         }
                                     }
                                 }
@@ -1861,12 +1861,12 @@ namespace ProfileCreator
                 // Standard error is read in the background and standard output to the end before
                 // waiting. Waiting first could block once either pipe fills.
                 System.Threading.Tasks.Task<string> errors = process.StandardError.ReadToEndAsync();
-                String mess = process.StandardOutput.ReadToEnd();
+                String output = process.StandardOutput.ReadToEnd();
 
                 process.WaitForExit();
-                mess += errors.Result;
+                output += errors.Result;
                 worker.ReportProgress(60);
-                this.Dispatcher.BeginInvoke(logMessage, mess ?? "");
+                this.Dispatcher.BeginInvoke(logMessage, output ?? "");
                 if (process.ExitCode != 0)
                 {
                     // A failed compile leaves any earlier swf in place, so nothing is packed.
@@ -2024,21 +2024,21 @@ namespace ProfileCreator
 
                         // We potentially expect both '/' and '\' so try each and escape when we see one;
                         // avoid ending up with two separators in a row as we just skip if last char is separator type
-                        var noBackSlash = "";
+                        var separator = "";
                         // A separator is added only if the PATH entry does not already end with
                         // one. A '/' is used when the entry already contains one.
                         if (dirPath[dirPath.Length - 1] != '/' && dirPath[dirPath.Length - 1] != '\\')
                         {
-                            noBackSlash = dirPath.Contains("/") ? "/" : @"\";
+                            separator = dirPath.Contains("/") ? "/" : @"\";
                         }
 
                         // File.Exists gives false for an entry that is no valid path, so the search
                         // goes on to the next entry.
-                        if (File.Exists(dirPath + noBackSlash + file) == true)
+                        if (File.Exists(dirPath + separator + file) == true)
                         {
                             // This returns the directory with its trailing separator, not the full
                             // file path.
-                            return dirPath + noBackSlash;
+                            return dirPath + separator;
                         }
                     }
                 }
@@ -2091,13 +2091,13 @@ namespace ProfileCreator
 
         private bool LoadPlatformContent()
         {
-            string keyMappingPath = this._profileDirectory + "\\" + this._profileName + ".profile.xml";
-            if (File.Exists(keyMappingPath) == false)
+            string profileXmlPath = this._profileDirectory + "\\" + this._profileName + ".profile.xml";
+            if (File.Exists(profileXmlPath) == false)
             {
                 UpdateLog("Error! This is not a valid profile directory.");
                 return false;
             }
-            FileStream fileStream = new FileStream(keyMappingPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
+            FileStream fileStream = new FileStream(profileXmlPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(fileStream);
             fileStream.Close();
