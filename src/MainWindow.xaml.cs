@@ -218,13 +218,13 @@ namespace ProfileCreator
                         if (_modifierKeyMap.ContainsKey(_keyMap.ControlKey) == true)
                         {
                             // the modifier keys are kept separate from the key code.
-                            modifierValue = "+" + _modifierKeyMap[_keyMap.ControlKey].ToString();
+                            modifierValue = "+" + _modifierKeyMap[_keyMap.ControlKey];
                             XmlAttribute modifierKeyCode = _keysMappingDoc.CreateAttribute(CONTROL_KEY);
                             modifierKeyCode.Value = _keyMap.ControlKey;
                             keyNode.Attributes.Append(modifierKeyCode);
                         }
 
-                        flashValueAttribute.Value = _pcKeyMap[_keyMap.PCKey].ToString() + modifierValue; ;
+                        flashValueAttribute.Value = _pcKeyMap[_keyMap.PCKey].ToString() + modifierValue;
                     }
                     else
                     {
@@ -522,8 +522,7 @@ namespace ProfileCreator
                     {
                         // Only the text after the first '+' is taken as the modifier code. An
                         // unknown code yields an empty modifier.
-                        modifierKey = flashValues[1];
-                        modifierKey = GetControlKey(modifierKey);
+                        modifierKey = GetControlKey(flashValues[1]);
                     }
                     
                     string brewKeyValue = GetSymbolKey(_keyNode.Attributes[DEVICE_KEY].Value);
@@ -774,7 +773,7 @@ namespace ProfileCreator
             string modifier = String.Empty;
             foreach (string mKey in _modifierKeyMap.Keys)
             {
-                if (_modifierKeyMap[mKey].ToString() == modifierKey)
+                if (_modifierKeyMap[mKey] == modifierKey)
                 {
                     modifier = mKey;
                 }
@@ -863,9 +862,8 @@ namespace ProfileCreator
             // AVK_A and "a" both give 97.
             for (int i = 65; i <= 90; i++)
             {
-                _brewKeyMap.Add(keyString + new string((char)i, 1), (int)i + 32);
-                char _c = (char)(i + 32);
-                _brewKeyMap.Add(new string(_c, 1), i + 32);
+                _brewKeyMap.Add(keyString + new string((char)i, 1), i + 32);
+                _brewKeyMap.Add(new string((char)(i + 32), 1), i + 32);
             }
             // Printable punctuation and digits map to their own character code. Upper-case letters
             // are not added on their own.
@@ -875,11 +873,11 @@ namespace ProfileCreator
             }
             for (int i = 48; i <= 64; i++)
             {
-                _brewKeyMap.Add(new string((char)i, 1), (int)i);
+                _brewKeyMap.Add(new string((char)i, 1), i);
             }
             for (int i = 91; i <= 96; i++)
             {
-                _brewKeyMap.Add(new string((char)i, 1), (int)i);
+                _brewKeyMap.Add(new string((char)i, 1), i);
             }
 
             foreach (string key in _brewKeyMap.Keys)
@@ -1200,10 +1198,8 @@ namespace ProfileCreator
 
         private bool IsValidIntegerString(string valueString)
         {
-            bool value = false;
             int intValue = 0;
-            value = Int32.TryParse(valueString, out intValue);
-            return value;
+            return Int32.TryParse(valueString, out intValue);
         }
 
         /// <summary>
@@ -1866,7 +1862,7 @@ namespace ProfileCreator
                 process.WaitForExit();
                 output += errors.Result;
                 worker.ReportProgress(60);
-                this.Dispatcher.BeginInvoke(logMessage, output ?? "");
+                this.Dispatcher.BeginInvoke(logMessage, output);
                 if (process.ExitCode != 0)
                 {
                     // A failed compile leaves any earlier swf in place, so nothing is packed.
@@ -2007,8 +2003,7 @@ namespace ProfileCreator
         {
             try
             {
-                string path = "path";
-                var values = Environment.GetEnvironmentVariable(path);
+                var values = Environment.GetEnvironmentVariable("path");
                 if (values != null && values.Length > 0)
                 {
                     char[] charSeparators = new char[] { ';' };
