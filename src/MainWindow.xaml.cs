@@ -1250,10 +1250,10 @@ namespace ProfileCreator
                     nativeWidth += screenWidthInt - _screenWidth;
                 }
 
-                int screenLandscapeY = 400;
+                int screenLandscapeY = _screenHeight;
                 // The landscape Y offset never drops below 400. A taller screen pushes it to the
                 // screen height itself.
-                if (screenHeightInt > 400)
+                if (screenHeightInt > _screenHeight)
                 {
                     screenLandscapeY = screenHeightInt;
                 }
