@@ -1049,9 +1049,6 @@ namespace ProfileCreator
                         _profileName = oldName;
                         return;
                     }
-                    _needSave = false;
-                    btnBuild.IsEnabled = true;
-                    _buildMenuitem.IsEnabled = true;
                     _profilePathTextBox.Text = _profileDirectory;
                     Title = "Profile Creator - " + _profileName;
                     PopulateKeysMapping(true);
@@ -1937,7 +1934,6 @@ namespace ProfileCreator
             }
             _buildMenuitem.IsEnabled = true;
             btnBuild.IsEnabled = true;
-            _buildMenuitem.IsEnabled = true;
             _detailsTabControl.IsEnabled = true;
             SetPulse(false);
         }
