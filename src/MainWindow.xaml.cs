@@ -947,10 +947,10 @@ namespace ProfileCreator
                         {
                             // Going up one level from the compiler's bin folder gives the SDK
                             // root, which is where templates\swfobject is expected.
-                            int last2Slash = currentDir.LastIndexOf("\\");
-                            if (last2Slash >= 0)
+                            int lastSlash = currentDir.LastIndexOf("\\");
+                            if (lastSlash >= 0)
                             {
-                                String swfobject_src = currentDir.Substring(0, last2Slash) + "\\templates\\swfobject\\swfobject.js";
+                                String swfobject_src = currentDir.Substring(0, lastSlash) + "\\templates\\swfobject\\swfobject.js";
                                 if (File.Exists(swfobject_src) == true)
                                 {
                                     File.Copy(swfobject_src, swfObjectPath);
@@ -1309,8 +1309,8 @@ namespace ProfileCreator
                     templatePath = FileSystem.ResolvePath(System.Windows.Forms.Application.ExecutablePath, "./ProfileTemplate/swf/src/SkinTemplate.mxml");
                     if (File.Exists(templatePath) == false)
                     {
-                        String swfPath = System.Environment.GetEnvironmentVariable("BREWMP_TOOLSET");
-                        templatePath = swfPath + "\\bin\\ProfileTemplate\\swf\\src\\SkinTemplate.mxml";
+                        String toolsetPath = System.Environment.GetEnvironmentVariable("BREWMP_TOOLSET");
+                        templatePath = toolsetPath + "\\bin\\ProfileTemplate\\swf\\src\\SkinTemplate.mxml";
                         if (File.Exists(templatePath) == false)
                         {
                             UpdateLog("Error! Can't find SkinTemplate.mxml file.");
@@ -1377,15 +1377,15 @@ namespace ProfileCreator
                     // declaration.
                     apxmlDoc.ChildNodes[1].Attributes["mainApplicationPath"].Value = _profileName + ".mxml";
 
-                    XmlNode actionScriptProperties = apxmlDoc.SelectSingleNode("//actionScriptProperties//applications");
+                    XmlNode applicationsNode = apxmlDoc.SelectSingleNode("//actionScriptProperties//applications");
                     XmlNode application = apxmlDoc.CreateNode(XmlNodeType.Element, "application", null);
                     application.Attributes.Append(apxmlDoc.CreateAttribute("path"));
                     application.Attributes["path"].Value = _profileName + ".mxml";
                     // An application entry is appended only when the profile has none yet, so
                     // repeated saves of the same profile keep one.
-                    if (actionScriptProperties.SelectSingleNode("application[@path=\"" + _profileName + ".mxml\"]") == null)
+                    if (applicationsNode.SelectSingleNode("application[@path=\"" + _profileName + ".mxml\"]") == null)
                     {
-                        actionScriptProperties.AppendChild(application);
+                        applicationsNode.AppendChild(application);
                     }
                     // The file is kept read-only between saves. It is made writable only for the
                     // duration of this write.
